@@ -1,0 +1,3 @@
+class SharedData {
+    internal static global::System.Collections.Generic.Dictionary<string, int> errorDictionary;
+}
