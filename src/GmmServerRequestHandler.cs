@@ -500,7 +500,7 @@ namespace TormeRa
 				}
 			}
 			byte[] data = Encoding.ASCII.GetBytes(postData.ToString());
-			byte[] result = webreq.UploadData("https://tormera.example/tormera/send", "POST", data);
+			byte[] result = webreq.UploadData(Properties.Settings.Default.serverUrl + "send", "POST", data);
 			string resultString = Encoding.ASCII.GetString(result);
 			GmmServerResponse response = new GmmServerResponse("send", resultString);
 			if (response.getResultCode() != 1)
@@ -521,7 +521,7 @@ namespace TormeRa
 		// the response
 		private GmmServerResponse sendRequest(string argActionCode, bool argCheckResult)
 		{
-			string response = webreq.DownloadString("https://tormera.example/tormera/" + argActionCode);
+			string response = webreq.DownloadString(Properties.Settings.Default.serverUrl + argActionCode);
 			GmmServerResponse serverResponse = new GmmServerResponse(argActionCode, response);
 			if (argCheckResult && serverResponse.getResultCode() != 1)
 			{
