@@ -91,6 +91,7 @@ namespace TormeRa
             this.Controls.Add(this.panelPreferences);
             this.Controls.Add(this.panelAbout);
             this.Controls.Add(this.navPanel);
+            this.HelpButton = true;
             this.Icon = TormeRa.Properties.Resources.TormeRaIcon;
             this.MinimumSize = new System.Drawing.Size(603, 479);
             this.Name = "MainForm";
@@ -325,7 +326,9 @@ namespace TormeRa
             //Hide the current panel
             panelToHide.Hide();
 
-            //Show the new panel
+            // Mono leaves hidden anchored controls out of layout, so the page is fitted beside the
+            // navigation panel as it is shown.
+            panelToShow.Bounds = Rectangle.FromLTRB(navPanel.Right, navPanel.Top, ClientSize.Width - navPanel.Left, navPanel.Bottom);
             panelToShow.Show();
         }
 
