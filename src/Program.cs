@@ -359,7 +359,7 @@ namespace TormeRa
             try
             {
                 w = new WebClient();
-                w.OpenRead(url);
+                w.OpenRead(url).Close();
                 return true;
             }
             catch (WebException)
