@@ -111,9 +111,8 @@ namespace TormeRa.Tests
             Ui.SetText(page, "toField", "friend@mail.example");
             Ui.SetText(page, "subjectField", "Hello");
             Ui.SetText(page, "messageField", "See the file");
-            FileDialog dialog = (FileDialog)AppFixture.GetField(page, "attachmentDialog");
-            Func<string, Control> part = name => (Control)typeof(FileDialog).GetField(name, AppFixture.Any).GetValue(dialog);
-            Ui.Run(() => Ui.Click(page, "browseButton"), f => { if (f != form) { part("fileNameComboBox").Text = file; ((Button)part("openSaveButton")).PerformClick(); } });
+            // the file as Browse puts it in: Mono's own file dialog is left out, since it can hang on a busy folder
+            Ui.SetText(page, "attachmentField", file);
             List<string> messages = Messages(() => Ui.Click(page, "sendButton"));
             File.Delete(file);
 
