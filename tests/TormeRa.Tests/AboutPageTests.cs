@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -28,13 +27,6 @@ namespace TormeRa.Tests
             link.GetType().GetMethod("OnLinkClicked", AppFixture.Any).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
         }
 
-        void WaitForBrowser(string url)
-        {
-            for (int i = 0; i < 50 && !app.BrowserUrls().Contains(url); i++)
-                Thread.Sleep(100);
-            Assert.Contains(url, app.BrowserUrls());
-        }
-
         static void Extend(GmmPanelAbout page, List<string> messages)
         {
             Ui.Run(() => Ui.Click(page, "extendButton"), f => { if (Ui.IsMessageBox(f)) Ui.Answer(f, messages); });
@@ -55,7 +47,7 @@ namespace TormeRa.Tests
                 Assert.Contains("License: full", shown);
                 Assert.Contains("Days left: " + license.DaysLeft, shown);
                 Purchase(page);
-                WaitForBrowser(Properties.Settings.Default.purchaseLicenseUrl);
+                app.AssertBrowserOpens(Properties.Settings.Default.purchaseLicenseUrl);
 
                 AppFixture.SetField(typeof(GmmLicense), license, "regMode", "2");
                 try
@@ -63,7 +55,7 @@ namespace TormeRa.Tests
                     page.initPanel(Program.DataManager);
                     Assert.Contains("License: trial", Shown(page));
                     Purchase(page);
-                    WaitForBrowser(Properties.Settings.Default.purchaseFromTrialUrl);
+                    app.AssertBrowserOpens(Properties.Settings.Default.purchaseFromTrialUrl);
                 }
                 finally
                 {

@@ -95,6 +95,14 @@ namespace TormeRa.Tests
             return File.ReadAllLines(BrowserLog);
         }
 
+        /// <summary>Waits for the browser stand-in, started by another process, to log the URLs.</summary>
+        public void AssertBrowserOpens(params string[] urls)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(10); urls.Except(BrowserUrls()).Any() && DateTime.Now < end; )
+                System.Threading.Thread.Sleep(100);
+            Assert.Empty(urls.Except(BrowserUrls()));
+        }
+
         internal List<GmmLogEntry> LogEntries()
         {
             GmmLogger reader = (GmmLogger)GetField(Program, "eventLogger");

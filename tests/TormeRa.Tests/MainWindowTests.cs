@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -49,13 +48,6 @@ namespace TormeRa.Tests
                 form.DrawToBitmap(shot, new Rectangle(Point.Empty, form.Size));
                 return Color.FromArgb(shot.GetPixel(x, y).ToArgb());
             }
-        }
-
-        void AssertBrowserOpens(params string[] urls)
-        {
-            for (DateTime end = DateTime.Now.AddSeconds(10); urls.Except(app.BrowserUrls()).Any() && DateTime.Now < end; )
-                Thread.Sleep(100);
-            Assert.Empty(urls.Except(app.BrowserUrls()));
         }
 
         [Fact]
@@ -144,7 +136,7 @@ namespace TormeRa.Tests
                 typeof(LinkLabel).GetMethod("OnLinkClicked", AppFixture.Any).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
             }
             string help = Properties.Settings.Default.helpUrl;
-            AssertBrowserOpens(string.Format(help, 1), string.Format(help, 2), string.Format(help, 14),
+            app.AssertBrowserOpens(string.Format(help, 1), string.Format(help, 2), string.Format(help, 14),
                 Properties.Settings.Default.purchaseLicenseUrl, "http://www.mailvendor.example/corporate/privacy-policy.php");
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -181,8 +180,8 @@ namespace TormeRa.Tests
             Drive(new GmmFormReminder(), "helpLink");
             Drive(new GmmFormCreateUser(), "helpLink");
             Drive(new GmmFormCreateEmailAccount(app.NewUser()), "helpLink");
-            foreach (int id in new[] { HelpContextID.ResetPasswordDialog, HelpContextID.RequestReminderDialog, HelpContextID.CreateUserDialog, HelpContextID.AddEmailAccountDialog })
-                Assert.True(SpinWait.SpinUntil(() => app.BrowserUrls().Contains(string.Format(Properties.Settings.Default.helpUrl, id)), 10000), "help " + id);
+            app.AssertBrowserOpens(new[] { HelpContextID.ResetPasswordDialog, HelpContextID.RequestReminderDialog, HelpContextID.CreateUserDialog, HelpContextID.AddEmailAccountDialog }
+                .Select(id => string.Format(Properties.Settings.Default.helpUrl, id)).ToArray());
         }
     }
 }
