@@ -2,6 +2,7 @@ using System;
 using System.Security.AccessControl;
 using System.IO;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 
@@ -16,6 +17,7 @@ namespace TormeRa
     {
           private List<GmmLogEntry>     logEntries = null;
 	      private string                path = null;
+          private bool                  readComplete = false;
 
           // path is the file to be logged to
           public GmmLogger(string inPath)
@@ -90,6 +92,7 @@ namespace TormeRa
                 lock (logEntries) 
                 {
                     logEntries.Clear();
+                    readComplete = false;
                     FileStream fs = null;
                     BinaryFormatter bf;
                     GmmLogEntry e;
@@ -99,6 +102,7 @@ namespace TormeRa
                         {
                             fs = new FileStream(path, FileMode.Open, FileAccess.Read);
                             bf = new BinaryFormatter();
+                            bf.Binder = new LogEntryBinder();
 
                             do
                             {
@@ -111,10 +115,11 @@ namespace TormeRa
                                     logEntries.Add(e);
                                 }
                             } while (fs.Position < fs.Length && e != null);
+                            readComplete = e != null;
                         }
                         catch (Exception)
                         {
-                            // Means the end of the file or an invalid id
+                            // Means an empty file or an entry that could not be read
                         }
                         finally
                         {
@@ -143,6 +148,11 @@ namespace TormeRa
                 lock (path)
                 {
                     ReadAllSinceDate(earliestToKeep);
+                    if (!readComplete)
+                    {
+                        // rewriting only the entries read so far would lose those after them
+                        return;
+                    }
 
                     FileStream fs = null;
                     BinaryFormatter bf;
@@ -175,5 +185,21 @@ namespace TormeRa
 
           private DateTime minDate = DateTime.MinValue;
           
+          // The log holds only GmmLogEntry objects: no other type is created from the file
+          private class LogEntryBinder : SerializationBinder
+          {
+              public override Type BindToType(string assemblyName, string typeName)
+              {
+                  if (typeName == typeof(GmmLogEntry).FullName)
+                  {
+                      return typeof(GmmLogEntry);
+                  }
+                  if (typeName == typeof(GmmLogEntry.EntryType).FullName)
+                  {
+                      return typeof(GmmLogEntry.EntryType);
+                  }
+                  throw new SerializationException("Unexpected type in the log: " + typeName);
+              }
+          }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Reflection;
 using System.Threading;
 using Xunit;
@@ -95,6 +96,14 @@ namespace TormeRa.Tests
             reopened.ReadAll();
             Assert.Equal(new[] { "Log opened", "Sent email from a@tormera.example to b@mail.example", "Log opened" }, reopened.Entries.Select(e => e.Text));
             Assert.Equal(GmmLogEntry.EntryType.Application, reopened.Entries[1].TypeOfEntry);
+
+            // an entry that can't be read keeps the entries after it
+            byte[] bytes = File.ReadAllBytes(path);
+            string text = Encoding.ASCII.GetString(bytes);
+            bytes[text.IndexOf("GmmLogEntry", text.IndexOf("Log opened"))] = (byte)'X';
+            File.WriteAllBytes(path, bytes);
+            new GmmEventLogger(path);
+            Assert.True(new FileInfo(path).Length > bytes.Length);
             File.Delete(path);
         }
     }
