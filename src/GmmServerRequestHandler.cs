@@ -480,14 +480,14 @@ namespace TormeRa
 			webreq = new WebClient();
 
 			StringBuilder postData = new StringBuilder();
-			postData.Append("user=" + user.username + "&password=" + CalculateMD5Hash(user.password));
-			postData.Append("&address=" + argFrom);
-			postData.Append("&to=" + argTo);
+			postData.Append("user=" + WebUtility.UrlEncode(user.username) + "&password=" + CalculateMD5Hash(user.password));
+			postData.Append("&address=" + WebUtility.UrlEncode(argFrom));
+			postData.Append("&to=" + WebUtility.UrlEncode(argTo));
 			if (argSubject != null)
 			{
-				postData.Append("&subject=" + argSubject);
+				postData.Append("&subject=" + WebUtility.UrlEncode(argSubject));
 			}
-			postData.Append("&message=" + argMessage);
+			postData.Append("&message=" + WebUtility.UrlEncode(argMessage));
 			if (argAttachmentPath != null)
 			{
 				using (FileStream tempFile = new FileStream(argAttachmentPath, FileMode.Open, FileAccess.Read))
@@ -495,8 +495,8 @@ namespace TormeRa
 					Byte[] byteString = new Byte[tempFile.Length];
 					tempFile.Read(byteString, 0, Convert.ToInt32(tempFile.Length));
 					string strInfo = Convert.ToBase64String(byteString, Base64FormattingOptions.InsertLineBreaks);
-					postData.Append("&filename=" + argAttachmentFile);
-					postData.Append("&attachment=" + strInfo);
+					postData.Append("&filename=" + WebUtility.UrlEncode(argAttachmentFile));
+					postData.Append("&attachment=" + WebUtility.UrlEncode(strInfo));
 				}
 			}
 			byte[] data = Encoding.ASCII.GetBytes(postData.ToString());

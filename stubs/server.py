@@ -30,7 +30,7 @@ import string
 import sys
 import threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
-from urllib.parse import unquote, urlsplit
+from urllib.parse import unquote, unquote_plus, urlsplit
 
 HERE = os.path.dirname(os.path.abspath(__file__))
 DOMAINS = ['tormera.example', 'alias.example']
@@ -312,21 +312,22 @@ class Store:
 
 
 def parse_fields(text, decode):
-    """Split at '&' and each part at its first '='.  The client url-encodes
-    nothing: Mono's WebClient puts query values in raw (the Uri escapes only
-    spaces and the like, so '+' is a plain '+'), and send's body is raw too.
-    So a part that does not start with a new known field belongs to the value
-    before it ('&' inside a value), and decoding is %XX only, never '+'."""
+    """Split at '&' and each part at its first '=', and decode each with decode.
+    Query values come in raw: Mono's WebClient puts them in as they are (the Uri
+    escapes only spaces and the like, so '+' is a plain '+'), so they are decoded
+    with unquote (%XX only), and a part that does not start with a new known field
+    belongs to the value before it ('&' inside a value).  send's body is
+    form-encoded and is decoded with unquote_plus."""
     fields, last = {}, None
     for part in text.split('&'):
         key, eq, value = part.partition('=')
-        key = unquote(key) if decode else key
+        key = decode(key)
         if eq and key in FIELDS and key not in fields:
-            fields[key], last = (unquote(value) if decode else value), key
+            fields[key], last = decode(value), key
         elif last is not None:
-            fields[last] += '&' + (unquote(part) if decode else part)
+            fields[last] += '&' + decode(part)
         elif key:
-            fields[key] = unquote(value) if decode else value
+            fields[key] = decode(value)
     return fields
 
 
@@ -388,9 +389,9 @@ class Handler(BaseHTTPRequestHandler):
         if path.startswith('/tormera/') and (not absolute or host in OWN_HOSTS):
             action = path[len('/tormera/'):]
             if action == 'send' and self.command == 'POST':
-                q = parse_fields(body.decode('utf-8', 'replace'), False)
+                q = parse_fields(body.decode('utf-8', 'replace'), unquote_plus)
             else:
-                q = parse_fields(u.query, True)
+                q = parse_fields(u.query, unquote)
             return self.reply(200, self.server.store.answer(action, q))
         self.serve_web(host, path)
 

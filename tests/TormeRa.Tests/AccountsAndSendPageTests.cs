@@ -33,7 +33,7 @@ namespace TormeRa.Tests
 
         void Add(string name, string category, string expiration)
         {
-            string target = data.getTargetAddresses(false)[0];
+            string target = data.getTargetAddresses(true)[0];
             data.addEmailAccount(new GmmEmailAccount { name = name + "." + data.getUsername(), domain = Domain, targetEmail = target, categoryName = category, expirationDate = expiration, description = "" });
         }
 
@@ -106,11 +106,12 @@ namespace TormeRa.Tests
             Assert.Contains(A("late1"), from.Items.Cast<string>());
 
             string file = Path.GetTempFileName();
-            File.WriteAllBytes(file, new byte[1234]);
+            // base64 of these bytes is all "+"
+            File.WriteAllBytes(file, Enumerable.Repeat(new byte[] { 0xFB, 0xEF, 0xBE }, 411).SelectMany(b => b).ToArray());
             from.SelectedItem = A("work1");
             Ui.SetText(page, "toField", "friend@mail.example");
             Ui.SetText(page, "subjectField", "Hello");
-            Ui.SetText(page, "messageField", "See the file");
+            Ui.SetText(page, "messageField", "See the file: 1+1=2 & 50% off, caf\u00e9");
             // the file as Browse puts it in: Mono's own file dialog is left out, since it can hang on a busy folder
             Ui.SetText(page, "attachmentField", file);
             List<string> messages = Messages(() => Ui.Click(page, "sendButton"));
@@ -119,7 +120,7 @@ namespace TormeRa.Tests
             Assert.Equal(new[] { "Your message was sent." }, messages);
             Assert.Equal("", Ui.Control<TextBox>(page, "messageField").Text);
             string sent = app.OutboxLines().Last();
-            Assert.Contains("\"from\": \"" + A("work1") + "\", \"to\": \"friend@mail.example\", \"subject\": \"Hello\", \"message\": \"See the file\", \"filename\": \"" + Path.GetFileName(file) + "\", \"attachment_size\": 1234", sent);
+            Assert.Contains("\"from\": \"" + A("work1") + "\", \"to\": \"friend@mail.example\", \"subject\": \"Hello\", \"message\": \"See the file: 1+1=2 & 50% off, caf\\u00e9\", \"filename\": \"" + Path.GetFileName(file) + "\", \"attachment_size\": 1233", sent);
             Assert.Contains("Sent email from " + A("work1") + " to friend@mail.example", app.LogEntries().Last().Text);
         }
 
@@ -143,7 +144,7 @@ namespace TormeRa.Tests
 
             Assert.Equal(new[] { "Please enter the address to send to.", "Please choose the account to send from.", "Unknown receiving address" }, messages);
             Assert.Equal(outbox, app.OutboxLines().Length);
-            Assert.Equal(data.getTargetAddresses(false)[0], data.getEmailAccountDetail("home1." + data.getUsername(), Domain).targetEmail);
+            Assert.Equal(data.getTargetAddresses(true)[0], data.getEmailAccountDetail("home1." + data.getUsername(), Domain).targetEmail);
         }
     }
 }
