@@ -1,5 +1,6 @@
 using System;
 using System.Security.AccessControl;
+using System.Security.Principal;
 
 namespace TormeRa
 {
@@ -8,7 +9,7 @@ namespace TormeRa
         public static FileSecurity EveryoneAllowFullControl()
         {
             FileSystemRights rights = FileSystemRights.FullControl;
-            FileSystemAccessRule everyoneAllowFSAccessRule = new FileSystemAccessRule("Everyone", rights, AccessControlType.Allow);
+            FileSystemAccessRule everyoneAllowFSAccessRule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), rights, AccessControlType.Allow);
             FileSecurity fSecurity = new FileSecurity();
             fSecurity.SetAccessRule(everyoneAllowFSAccessRule);
             return fSecurity;
