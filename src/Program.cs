@@ -370,6 +370,13 @@ namespace TormeRa
             {
                 return false;
             }
+            finally
+            {
+                if (w != null)
+                {
+                    w.Dispose();
+                }
+            }
         }
 
 
