@@ -167,6 +167,12 @@ namespace TormeRa
         {
             GmmServerRequestHandler srh = getRequestHandler(user);
             List<string> targetAddrs = srh.fetchReceivingAddressList();           
+            string accountEmail = srh.fetchAccountDetail().accountEmail;
+            targetAddrs.Remove(accountEmail);
+            if (argIncludeAccountEmail)
+            {
+                targetAddrs.Add(accountEmail);
+            }
             targetAddrs.Sort();
             return targetAddrs;
         }

@@ -302,7 +302,7 @@ namespace TormeRa
             try
             {
                 string[] categories = dataManager.getCategoryNames();
-                string[] targets = dataManager.getTargetAddresses(false).ToArray();
+                string[] targets = dataManager.getTargetAddresses(true).ToArray();
                 targetCombo.Items.Clear();
                 targetCombo.Items.AddRange(targets);
                 categoryCombo.Items.Clear();

@@ -68,7 +68,7 @@ namespace TormeRa.Tests
                 Assert.Equal(new[] { "extra@mail.example", "new@mail.example" }, Ui.Control<ListBox>(page, "addressList").Items.Cast<string>());
             }
             Assert.Equal("me@mail.example", dm.getAccountDetail().accountEmail);
-            Assert.Equal(new[] { "extra@mail.example", "me@mail.example", "new@mail.example" }, dm.getTargetAddresses(false));
+            Assert.Equal(new[] { "extra@mail.example", "me@mail.example", "new@mail.example" }, dm.getTargetAddresses(true));
             Assert.Equal(new[] { "Gone", "New" }, dm.getCategoryNames().OrderBy(c => c));
             GmmEmailAccount account = dm.getEmailAccounts(null, null).Single();
             Assert.Equal("New", account.categoryName);

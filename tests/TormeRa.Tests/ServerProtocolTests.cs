@@ -81,7 +81,7 @@ namespace TormeRa.Tests
             Assert.Equal("Stores", dm.getEmailAccounts(null, null)[0].categoryName);
             dm.modifyAlternateAddresses(new[] { new GmmEditTracker("", "other@mail.example") }.ToList());
             dm.modifyPrimaryAddress(new GmmEditTracker(primary, "new@mail.example"));
-            Assert.Equal(new[] { "new@mail.example", "other@mail.example" }, dm.getTargetAddresses(false));
+            Assert.Equal(new[] { "new@mail.example", "other@mail.example" }, dm.getTargetAddresses(true));
             Assert.Equal("new@mail.example", dm.getAccountDetail().accountEmail);
             Assert.Equal("new@mail.example", dm.getEmailAccounts(null, null)[0].targetEmail);
 
