@@ -268,9 +268,7 @@ namespace TormeRa
             {
                 primaryAddress = dataManager.getAccountDetail().accountEmail;
                 primaryAddressField.Text = primaryAddress;
-                List<string> addresses = dataManager.getTargetAddresses(false);
-                addresses.Remove(primaryAddress);
-                fillList(addressList, addressEdits, addresses);
+                fillList(addressList, addressEdits, dataManager.getTargetAddresses(false));
                 fillList(categoryList, categoryEdits, dataManager.getCategoryNames());
             }
             catch (Exception ex)
